@@ -382,10 +382,8 @@ namespace Tao.Views
 
         private void AddText(Canvas mainCanvas, string content = "Input here")
         {
-            // The 150 x 75 offsets do not match the 300 x 80 box built below, so the text box
-            // lands right of and below true centre.
-            double x = (mainCanvas.ActualWidth - 150) / 2;
-            double y = (mainCanvas.ActualHeight - 75) / 2;
+            double x = (mainCanvas.ActualWidth - 300) / 2;
+            double y = (mainCanvas.ActualHeight - 80) / 2;
             var textbox = new TextBox()
             {
                 Text = content,
@@ -720,6 +718,19 @@ namespace Tao.Views
             if (files.Any())
             {
                 await _vm.AppendFilesAsync(files);
+            }
+        }
+
+        private async void btnAddImages_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new Microsoft.Win32.OpenFileDialog
+            {
+                Multiselect = true,
+                Filter = "Image Files|*.jpg;*.jpeg;*.png;*.bmp;*.gif;*.tif;*.tiff"
+            };
+            if (dialog.ShowDialog() == true)
+            {
+                await _vm.AppendFilesAsync(dialog.FileNames);
             }
         }
 

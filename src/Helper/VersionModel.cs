@@ -1,0 +1,7 @@
+namespace Tao.Helper
+{
+    public class VersionModel
+    {
+        public double CurrentVersion { get; set; }
+    }
+}

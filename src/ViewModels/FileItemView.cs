@@ -1,0 +1,7 @@
+namespace Tao.ViewModels
+{
+    public class FileItemView
+    {
+        public string Filename { get; set; }
+    }
+}

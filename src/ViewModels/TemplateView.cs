@@ -1,0 +1,7 @@
+namespace Tao.ViewModels
+{
+    public class TemplateView
+    {
+        public string Filename { get; set; }
+    }
+}

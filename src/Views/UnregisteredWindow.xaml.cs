@@ -1,0 +1,10 @@
+namespace Tao.Views
+{
+    public partial class UnregisteredWindow
+    {
+        public UnregisteredWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

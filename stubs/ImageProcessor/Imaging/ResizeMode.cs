@@ -1,0 +1,8 @@
+// Stand-in for ImageProcessor (not served here).
+namespace ImageProcessor.Imaging
+{
+    public enum ResizeMode
+    {
+        Crop
+    }
+}
