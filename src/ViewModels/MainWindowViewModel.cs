@@ -12,7 +12,7 @@ namespace Tao.ViewModels
     {
         private static readonly string[] PictureExtensions = { ".jpg", ".jpeg", ".png", ".bmp", ".gif", ".tif", ".tiff" };
 
-        public OptionsView Options { get; set; }
+        public OptionsView Options { get; }
         public ObservableCollection<TemplateView> TemplateViews { get; } = new ObservableCollection<TemplateView>();
         public ObservableCollection<LayoutView> LayoutViews { get; } = new ObservableCollection<LayoutView>();
         public ObservableCollection<FileItemView> FileItemViews { get; } = new ObservableCollection<FileItemView>();
