@@ -284,7 +284,7 @@ namespace Tao.Views
 
         private void ContentControl_KeyUp(object sender, KeyEventArgs e)
         {
-            if (sender is ContentControl control)
+            if (sender is ContentControl control && !(e.OriginalSource is TextBox))
             {
                 switch (e.Key)
                 {
@@ -450,8 +450,8 @@ namespace Tao.Views
             Canvas.SetTop(border, y);
             Panel.SetZIndex(border, (int)TaoEnums.ZIndex.Text);
             border.MouseDoubleClick += ContentControl_TextDoubleClick;
-            // Text boxes use KeyUp rather than PreviewKeyUp, so keys the TextBox handles while
-            // typing do not reach the move and delete handler.
+            // Keys typed inside the TextBox bubble up here too; the handler ignores them, so only
+            // the focused box itself is moved or deleted.
             border.KeyUp += ContentControl_KeyUp;
             var found = FindResource("DesignerItemStyle") as Style;
             border.Style = found;
@@ -873,6 +873,8 @@ namespace Tao.Views
 
         private void mainCanvas_Drop(object sender, DragEventArgs e)
         {
+            if (!e.Data.GetDataPresent(DataFormats.Text))
+                return;
             var pos = e.GetPosition(mainCanvas);
 
             // A drop on empty space, which hits nothing, is ignored.
