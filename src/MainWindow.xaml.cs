@@ -952,10 +952,8 @@ namespace Tao.Views
             }
         }
 
-        private void btnZoomOutClick(object sender, RoutedEventArgs e)
+        private void btnZoomInClick(object sender, RoutedEventArgs e)
         {
-            // Each step changes the scale by 0.1 with no lower limit; stepping below zero mirrors
-            // the canvas.
             _scale = _scale + 0.1;
             ScaleTransform scaleTransform = new ScaleTransform(_scale, _scale); //Incase our canvas was scaled.
             mainCanvas.LayoutTransform = scaleTransform;
@@ -970,7 +968,7 @@ namespace Tao.Views
             mainCanvas.UpdateLayout();
         }
 
-        private void btnZoomInClick(object sender, RoutedEventArgs e)
+        private void btnZoomOutClick(object sender, RoutedEventArgs e)
         {
             // Scale is not clamped, so repeated presses pass through zero, where the canvas
             // collapses, to negative values.
