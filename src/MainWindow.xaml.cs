@@ -76,11 +76,11 @@ namespace Tao.Views
             var updateCheckUrl = App.AppSetting.ActivateUrl;
             // StartNew with an async lambda returns as soon as the first await yields, so nothing
             // waits on the check and any failure is swallowed.
-            var task = new TaskFactory().StartNew(async () =>
+            new TaskFactory().StartNew(async () =>
             {
                 try
                 {
-                    var model = await WebApiHelper.GetLatestVersion($"{updateCheckUrl}", App.ProductCode, "");
+                    var model = await WebApiHelper.GetLatestVersion(updateCheckUrl, App.ProductCode, "");
                     if (model.CurrentVersion > App.CurrentVersion)
                     {
                         // This MessageBox may run off the UI thread after the await, with no owner
@@ -453,8 +453,7 @@ namespace Tao.Views
             // Keys typed inside the TextBox bubble up here too; the handler ignores them, so only
             // the focused box itself is moved or deleted.
             border.KeyUp += ContentControl_KeyUp;
-            var found = FindResource("DesignerItemStyle") as Style;
-            border.Style = found;
+            border.Style = FindResource("DesignerItemStyle") as Style;
             mainCanvas.Children.Add(border);
         }
 
